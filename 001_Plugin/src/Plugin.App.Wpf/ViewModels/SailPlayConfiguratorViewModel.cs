@@ -1,0 +1,153 @@
+using System;
+using System.Reactive;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using Plugin.App.Models.Configs;
+using Plugin.Sdk.Services;
+using Plugin.Sdk.Wpf.Extensions;
+using Plugin.Sdk.Wpf.ViewModels;
+using Plugin.Sdk.Wpf.Views;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using Resto.Front.Api.UI;
+using Serilog;
+using Splat;
+
+namespace Plugin.App.Wpf.ViewModels
+{
+    public class SailPlayConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger
+    {
+        private readonly CompositeDisposable _disposables;
+        private readonly ILogger _logger;
+        private readonly BaseConfigurationService<SailPlayPluginConfig> _configurationService;
+        
+        private SailPlayPluginConfig _config;
+
+        public SailPlayConfiguratorViewModel(
+            ILogger logger,
+            BaseConfigurationService<SailPlayPluginConfig> configurationService,
+            IViewManager viewManager,
+            IScreen screen)
+        {
+            HostScreen = screen;
+
+            _configurationService = configurationService;
+            ViewManager = viewManager;
+            _logger = logger;
+
+            LoadConfigCommand = ReactiveCommand.CreateFromObservable(LoadConfig);
+            SaveConfigCommand = ReactiveCommand.CreateFromObservable(SaveConfig);
+
+            _disposables = new CompositeDisposable
+            {
+                LoadConfigCommand.ThrownExceptions.Subscribe(ex =>
+                {
+                    _logger.Error(ex, ex.Message);
+                }),
+                
+                SaveConfigCommand.ThrownExceptions.Subscribe(ex =>
+                {
+                    _logger.Error(ex, ex.Message);
+                }),
+            };
+        }
+
+        [Reactive]
+        public string Server { get; set; }
+        
+        [Reactive]
+        public string PinCode { get; set; }
+        
+        [Reactive]
+        public string StoreDepartmentId { get; set; }
+
+        [Reactive] 
+        public string StoreDepartmentKey { get; set; }
+
+        [Reactive]
+        public bool IsBonusesUse { get; set; }
+
+        [Reactive]
+        public bool PrintAdditionalInformation { get; set; }
+
+        [Reactive]
+        public bool DarkMode { get; set; }
+        
+        public Dispatcher Dispatcher => (HostScreen as AppRouterScreen).View.Dispatcher;
+        
+        public string UrlPathSegment { get; } = "SailPlayConfiguratorView";
+        
+        public IScreen HostScreen { get; }
+        
+        public IViewManager ViewManager { get; }
+        
+        public ReactiveCommand<Unit, Unit> LoadConfigCommand { get; }
+        
+        public ReactiveCommand<Unit, Unit> SaveConfigCommand { get; }
+        
+        public ReactiveCommand<Unit, Unit> CloseCommand => ReactiveCommand.Create((HostScreen as AppRouterScreen).View.Close);
+
+        public IObservable<Unit> LoadConfig()
+        {
+            return Observable.Start(() =>
+            {
+                _config = _configurationService.Load();
+
+                Server = _config.FirstSailPlayAccount.Server;
+                PinCode = _config.FirstSailPlayAccount.PinCode;
+                StoreDepartmentId = _config.FirstSailPlayAccount.StoreDepartmentId;
+                StoreDepartmentKey = _config.FirstSailPlayAccount.StoreDepartmentKey;
+                IsBonusesUse = _config.IsBonusesUse;
+                PrintAdditionalInformation = _config.PrintAdditionalInformation;
+                DarkMode = _config.DarkMode;
+
+            }, RxApp.MainThreadScheduler);
+        }
+        
+        public IObservable<Unit> SaveConfig()
+        {
+            return Observable.StartAsync(() =>
+            {
+                return Task
+                    .Factory
+                    .StartNew(() =>
+                    {
+                        if (ViewManager.CheckAdminPermission())
+                        {
+                            _configurationService.Save(new SailPlayPluginConfig
+                            {
+                                FirstSailPlayAccount = new Clients.SailPlay.Models.SailPlayConfig()
+                                {
+                                    Server = Server,
+                                    PinCode = PinCode,
+                                    StoreDepartmentId = StoreDepartmentId,
+                                    StoreDepartmentKey = StoreDepartmentKey,
+                                },
+                                SecondSailPlayAccount = new Clients.SailPlay.Models.SailPlayConfig(),
+                                IsBonusesUse = IsBonusesUse,
+                                PrintAdditionalInformation = PrintAdditionalInformation,
+                                DarkMode = DarkMode,
+                            });
+
+                            Dispatcher.Invoke(() =>
+                            {
+                                (HostScreen as AppRouterScreen).View.Close();
+                            });
+                        }
+                        else
+                        {
+                            Dispatcher.Invoke(() =>
+                            {
+                                new NotificationDialog("Ошибка", "Для сохранения данных необходимо использовать пин код пользователя с правами администратора.", "Назад").ShowDialog();
+                            });
+                        }
+                    });
+            },
+            RxApp.MainThreadScheduler);
+        }
+    }
+}
