@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using Plugin.App.Interfaces;
 using Plugin.App.Services.SailPlay;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Serilog;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
@@ -24,7 +24,7 @@ namespace Plugin.App.Wpf.ViewModels
     /// <summary>
     /// Anonymous promocode view model.
     /// </summary>
-    public class AnonymousPromocodeViewModel : ReactiveObject, IRoutableViewModel, IScreen
+    public partial class AnonymousPromocodeViewModel : ReactiveObject, IRoutableViewModel, IScreen
     {
         #region property
 
@@ -41,16 +41,16 @@ namespace Plugin.App.Wpf.ViewModels
         private readonly IOrder _order;
 
         [Reactive]
-        public string Promocode { get; set; }
+        public partial string Promocode { get; set; }
 
         [Reactive]
-        public string OrderCoupon { get; set; }
+        public partial string OrderCoupon { get; set; }
 
         [Reactive]
-        public string ErrorMessage { get; set; }
+        public partial string ErrorMessage { get; set; }
 
         [Reactive]
-        public string InfoMessage { get; set; }
+        public partial string InfoMessage { get; set; }
 
         public Dispatcher Dispatcher => ((AppRouterScreen) HostScreen).View.Dispatcher;
 

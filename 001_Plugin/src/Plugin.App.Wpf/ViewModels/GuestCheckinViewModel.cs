@@ -4,7 +4,7 @@ using Autofac;
 using Plugin.App.Interfaces;
 using Plugin.App.Wpf.ViewModels.Loyalty;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Serilog;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
@@ -19,7 +19,7 @@ using System.Windows.Threading;
 
 namespace Plugin.App.Wpf.ViewModels
 {
-    public class GuestCheckinViewModel : ReactiveObject, IRoutableViewModel
+    public partial class GuestCheckinViewModel : ReactiveObject, IRoutableViewModel
     {
         #region property
 
@@ -32,10 +32,10 @@ namespace Plugin.App.Wpf.ViewModels
         private readonly Action<Exception> _onError;
 
         [Reactive]
-        public string Phone { get; set; }
+        public partial string Phone { get; set; }
 
         [Reactive]
-        public string Card { get; set; }
+        public partial string Card { get; set; }
 
         public Dispatcher Dispatcher => ((AppRouterScreen)HostScreen).View.Dispatcher;
 

@@ -12,14 +12,14 @@ using Plugin.Sdk.Wpf.Extensions;
 using Plugin.Sdk.Wpf.ViewModels;
 using Plugin.Sdk.Wpf.Views;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Resto.Front.Api.UI;
 using Serilog;
 using Splat;
 
 namespace Plugin.App.Wpf.ViewModels
 {
-    public class SailPlayConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger
+    public partial class SailPlayConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger
     {
         private readonly CompositeDisposable _disposables;
         private readonly ILogger _logger;
@@ -57,25 +57,25 @@ namespace Plugin.App.Wpf.ViewModels
         }
 
         [Reactive]
-        public string Server { get; set; }
+        public partial string Server { get; set; }
         
         [Reactive]
-        public string PinCode { get; set; }
+        public partial string PinCode { get; set; }
         
         [Reactive]
-        public string StoreDepartmentId { get; set; }
+        public partial string StoreDepartmentId { get; set; }
 
         [Reactive] 
-        public string StoreDepartmentKey { get; set; }
+        public partial string StoreDepartmentKey { get; set; }
 
         [Reactive]
-        public bool IsBonusesUse { get; set; }
+        public partial bool IsBonusesUse { get; set; }
 
         [Reactive]
-        public bool PrintAdditionalInformation { get; set; }
+        public partial bool PrintAdditionalInformation { get; set; }
 
         [Reactive]
-        public bool DarkMode { get; set; }
+        public partial bool DarkMode { get; set; }
         
         public Dispatcher Dispatcher => (HostScreen as AppRouterScreen).View.Dispatcher;
         

@@ -1,13 +1,13 @@
 using System.Windows.Input;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 namespace Plugin.Sdk.Wpf.Controls;
 
 /// <summary>
 /// Вью-модель для <see cref="InputWithDescription"/>
 /// </summary>
-public class InputWithDescriptionViewModel : ReactiveObject
+public partial class InputWithDescriptionViewModel : ReactiveObject
 {
     private InputWithDescription _view;
     
@@ -16,9 +16,9 @@ public class InputWithDescriptionViewModel : ReactiveObject
         _view = view;
     }
 
-    [Reactive] public string? Text { get; set; }
+    [Reactive] public partial string? Text { get; set; }
     
-    [Reactive] public string? Description { get; set; }
+    [Reactive] public partial string? Description { get; set; }
 
-    [Reactive] public ICommand ClickCommand { get; set; }
+    [Reactive] public partial ICommand ClickCommand { get; set; }
 }

@@ -9,7 +9,7 @@ namespace Plugin.Sdk.Wpf.Controls
     using Converters;
     using Converters.Presenters;
     using ReactiveUI;
-    using ReactiveUI.Fody.Helpers;
+    using ReactiveUI.SourceGenerators;
     using Resto.Front.Api.UI;
     using Services;
     using Splat;

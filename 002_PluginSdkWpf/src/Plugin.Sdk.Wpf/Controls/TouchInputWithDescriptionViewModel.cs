@@ -6,31 +6,31 @@ namespace Plugin.Sdk.Wpf.Controls
 
     using Extensions;
     using ReactiveUI;
-    using ReactiveUI.Fody.Helpers;
+    using ReactiveUI.SourceGenerators;
     using Resto.Front.Api.UI;
 
-    public class TouchInputWithDescriptionViewModel : ReactiveObject
+    public partial class TouchInputWithDescriptionViewModel : ReactiveObject
     {
         private readonly TouchInputWithDescription _view;
 
 
         [Reactive]
-        public string Text { get; set; }
+        public partial string Text { get; set; }
 
         [Reactive]
-        public string Description { get; set; }
+        public partial string Description { get; set; }
 
         [Reactive]
-        public string CountText { get; set; }
+        public partial string CountText { get; set; }
 
         [Reactive]
-        public bool IsCleanable { get; set; }
+        public partial bool IsCleanable { get; set; }
 
         [Reactive]
-        public bool IsCountable { get; set; }
+        public partial bool IsCountable { get; set; }
 
         [Reactive]
-        public int MaxSize { get; set; }
+        public partial int MaxSize { get; set; }
 
         public IViewManager ViewManager { get; set; }
 

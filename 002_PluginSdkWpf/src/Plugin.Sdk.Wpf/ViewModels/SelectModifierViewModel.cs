@@ -2,16 +2,16 @@ using System.Reactive;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 namespace Plugin.Sdk.Wpf.Views
 {
-    public class SelectModifierViewModel : ReactiveObject
+    public partial class SelectModifierViewModel : ReactiveObject
     {
         public SelectModifierDialog View { get; }
-        [Reactive] public string Title { get; set; }
-        [Reactive] public string Text { get; set; }
-        [Reactive] public string ButtonText { get; set; }
+        [Reactive] public partial string Title { get; set; }
+        [Reactive] public partial string Text { get; set; }
+        [Reactive] public partial string ButtonText { get; set; }
         public SelectModifierViewModel(SelectModifierDialog view, string title, string text, string buttonText)
         {
             View = view;

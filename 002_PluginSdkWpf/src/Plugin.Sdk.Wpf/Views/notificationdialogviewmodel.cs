@@ -2,12 +2,12 @@ using System.Reactive;
 using System.Windows.Controls;
 using Plugin.Sdk.Wpf.Controls;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Control = System.Windows.Controls.Control;
 
 namespace Plugin.Sdk.Wpf.Views;
 
-public class NotificationDialogViewModel : ReactiveObject
+public partial class NotificationDialogViewModel : ReactiveObject
 {
     public NotificationDialogViewModel(NotificationDialog view,
         string title,
@@ -22,11 +22,11 @@ public class NotificationDialogViewModel : ReactiveObject
 
     public NotificationDialog View { get; }
 
-    [Reactive] public string Title { get; set; }
+    [Reactive] public partial string Title { get; set; }
 
-    [Reactive] public string Text { get; set; }
+    [Reactive] public partial string Text { get; set; }
 
-    [Reactive] public string? ButtonText { get; set; }
+    [Reactive] public partial string? ButtonText { get; set; }
 
     public ReactiveCommand<Unit, Unit> CloseCommand => ReactiveCommand.Create(View.Close);
 }

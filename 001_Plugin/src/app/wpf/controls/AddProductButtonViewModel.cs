@@ -10,7 +10,7 @@ using Plugin.Sdk.Wpf.MarkUpExtensions;
 using Plugin.App.Models.SailPlay;
 using Plugin.App.Workers;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
@@ -21,7 +21,7 @@ using System.Reactive.Linq;
 
 namespace Plugin.App.Wpf.Controls
 {
-    public class AddProductButtonViewModel : ReactiveObject
+    public partial class AddProductButtonViewModel : ReactiveObject
     {
         private readonly CompositeDisposable _disposables;
         private readonly AddProductButton _view;
@@ -36,7 +36,7 @@ namespace Plugin.App.Wpf.Controls
             _disposables.Add(AddProductCommand.ThrownExceptions.Subscribe(ex => {}));
         }
         
-        [Reactive] public AddProductItem Product { get; set; }
+        [Reactive] public partial AddProductItem Product { get; set; }
         
         public ReactiveCommand<Unit, Unit> AddProductCommand { get; }
         public IObservable<Unit> AddProduct()

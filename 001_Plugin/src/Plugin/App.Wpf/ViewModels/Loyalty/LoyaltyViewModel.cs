@@ -6,7 +6,7 @@ using Plugin.App.Services.SailPlay;
 using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Wpf.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System;
 using System.Collections.Generic;
 using System.Reactive;
@@ -23,7 +23,7 @@ using Serilog;
 
 namespace Plugin.App.Wpf.ViewModels.Loyalty
 {
-	public class LoyaltyViewModel : ReactiveObject, IRoutableViewModel, IScreen
+	public partial class LoyaltyViewModel : ReactiveObject, IRoutableViewModel, IScreen
 	{
 		private readonly CompositeDisposable _disposables;
 		private readonly ILogger _logger;
@@ -170,36 +170,36 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 		}
 
 		[Reactive]
-		public string FirstName { get; set; }
+		public partial string FirstName { get; set; }
 		[Reactive]
-		public string MiddleName { get; set; }
+		public partial string MiddleName { get; set; }
 		[Reactive]
-		public string Phone { get; set; }
+		public partial string Phone { get; set; }
 		[Reactive]
-		public decimal PointsBalance { get; set; }
+		public partial decimal PointsBalance { get; set; }
 		[Reactive]
-		public decimal MaxPoints { get; set; }
+		public partial decimal MaxPoints { get; set; }
 		[Reactive]
-		public decimal Points { get; set; }
+		public partial decimal Points { get; set; }
 		[Reactive]
-		public decimal AppliedPoints { get; set; }
+		public partial decimal AppliedPoints { get; set; }
 		[Reactive]
-		public string Promocode { get; set; }
+		public partial string Promocode { get; set; }
 		[Reactive]
-		public string OrderCoupon { get; set; }
+		public partial string OrderCoupon { get; set; }
 		[Reactive]
-		public string ErrorMessage { get; set; }
+		public partial string ErrorMessage { get; set; }
 		[Reactive]
-		public string InfoMessage { get; set; }
+		public partial string InfoMessage { get; set; }
 
 		[Reactive]
-		public bool IsShowOffers { get; set; }
+		public partial bool IsShowOffers { get; set; }
 		[Reactive]
-		public bool IsShowOrdersHistory { get; set; }
+		public partial bool IsShowOrdersHistory { get; set; }
 		[Reactive]
-		public bool IsShowPointsHistory { get; set; }
+		public partial bool IsShowPointsHistory { get; set; }
 		[Reactive]
-		public bool IsShowPrivilege { get; set; }
+		public partial bool IsShowPrivilege { get; set; }
 
 		public System.Windows.Threading.Dispatcher Dispatcher => ((AppRouterScreen)HostScreen).View.Dispatcher;
 		public string UrlPathSegment => "ActionChoiceView";

@@ -1,0 +1,9 @@
+namespace Plugin.Sdk.Wpf.Controls
+{
+    public enum InputPresenterType
+    {
+        None,
+        PinCode,
+        PhoneNumber
+    }
+}

@@ -1,0 +1,8 @@
+namespace Plugin.Sdk.Wpf.Enums
+{
+    public enum ProcessAttachingType
+    {
+        None,
+        ToIikoFront
+    }
+}
