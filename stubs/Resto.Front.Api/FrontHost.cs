@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
+using System.Threading;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Common;
@@ -26,6 +27,7 @@ namespace Resto.Front.Api
     public sealed class FrontHost : IOperationService, INotificationService, IPluginIntegrationService, ILog
     {
         private readonly List<Order> _orders = new List<Order>();
+        private int _revision;
         private readonly List<Product> _products = new List<Product>();
         private readonly List<Client> _clients = new List<Client>();
         private readonly List<PaymentType> _paymentTypes = new List<PaymentType>();
@@ -79,7 +81,7 @@ namespace Resto.Front.Api
 
         public IOrder CreateOrder(params (IProduct product, decimal amount)[] items)
         {
-            var order = new Order { Id = Guid.NewGuid(), Number = _orders.Count + 1 };
+            var order = new Order { Id = Guid.NewGuid(), Number = _orders.Count + 1, Revision = Interlocked.Increment(ref _revision) };
             order.GuestList.Add(new Guest { Id = Guid.NewGuid(), Name = "Гость 1" });
             foreach (var (product, amount) in items)
                 order.ItemList.Add(new OrderItem { Id = Guid.NewGuid(), Product = product, Amount = amount, Price = product.Price });
@@ -279,7 +281,7 @@ namespace Resto.Front.Api
             lock (stored)
             {
                 change(stored);
-                stored.Revision++;
+                stored.Revision = Interlocked.Increment(ref _revision);
             }
             _orderChanged.OnNext(new EntityChangedEventArgs<IOrder>(stored));
         }

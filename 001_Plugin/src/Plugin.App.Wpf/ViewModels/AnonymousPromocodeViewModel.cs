@@ -258,7 +258,7 @@ namespace Plugin.App.Wpf.ViewModels
             {
                 var promocodeStatus = _loyaltyService.CheckPromocode(Promocode);
                 
-                if (promocodeStatus == LoyaltySailPlayService.PromocodeStatus.ApplayPromocode)
+                if (promocodeStatus == LoyaltySailPlayService.PromocodeStatus.Ok)
                 {
                     var coupon = _couponService.AddCoupon(_order, Promocode, _operationService);
 

@@ -41,6 +41,48 @@ namespace Plugin.App.Wpf.ViewModels
 
         #endregion property
 
+        #region constructor
+
+        public GuestCheckinViewModel(
+            ILogger logger,
+            ISailPlayUserService sailPlayUserService,
+            IOrderUserService orderUserService,
+            IOperationService operationService,
+            IViewManager viewManager,
+            IOrder order,
+            Action<Exception> onError,
+            IScreen screen)
+        {
+            _logger = logger;
+            _sailPlayUserService = sailPlayUserService;
+            _orderUserService = orderUserService;
+            _operationService = operationService;
+            _order = order;
+            _onError = onError;
+            ViewManager = viewManager;
+            HostScreen = screen;
+
+            CanContinueObservable = this.WhenAnyValue(x => x.Phone, x => x.Card, CanContinue);
+
+            CanBackObservable = this
+                .WhenAnyValue(x => x.HostScreen.Router.NavigationStack.Count)
+                .Select(count => count > 0);
+
+            LoadCommand = ReactiveCommand.CreateFromObservable(Load);
+            ContinueCommand = ReactiveCommand.CreateFromObservable(Continue, CanContinueObservable);
+            BackCommand = ReactiveCommand.CreateFromObservable(() => HostScreen.Router.NavigateBack.Execute(), CanBackObservable);
+
+            _disposables = new System.Reactive.Disposables.CompositeDisposable
+            {
+                this.WhenAnyValue(x => x.Phone).Subscribe(OnPhoneChange),
+                LoadCommand.ThrownExceptions.Subscribe(OnError),
+                ContinueCommand.ThrownExceptions.Subscribe(OnError),
+                BackCommand.ThrownExceptions.Subscribe(OnError)
+            };
+        }
+
+        #endregion constructor
+
         #region IRoutableViewModel
 
         /// <summary>
@@ -187,7 +229,7 @@ namespace Plugin.App.Wpf.ViewModels
                 }
                 else { _operationService.AddErrorMessage("Для продолжени необходимо ввести номер телефона или карты."); }
 
-                if (userData == null || userData.Status != Clients.SailPlay.Base.SailPlayResponceStatus.Ok) { _operationService.AddErrorMessage("Неудалось получить информацию о госте."); }
+                if (userData == null || userData.Status != Clients.SailPlay.Enums.ResponceStatus.Success) { _operationService.AddErrorMessage("Неудалось получить информацию о госте."); }
                 else
                 {
                     _orderUserService.AddUser(_order, userData, _operationService);

@@ -531,7 +531,7 @@ namespace Plugin.App.Services.SailPlay
 
 		internal string[] GetProductListFromUserAttr(UserData user, Func<UserAttributesResult, List<UserAttributesResultValue>> listGenerator)
 		{
-			var key = $"UserAttributes by phone {user.Phone}";
+			var key = $"UserAttributes by phone {user.Phone} {listGenerator?.Method.Name}";
 			return _appCache.GetOrAdd(key, entry => 
 			{
 				var resp = _userClient.GetUserAttributes(user.Phone);

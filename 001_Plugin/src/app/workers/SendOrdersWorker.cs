@@ -1,7 +1,5 @@
 using Awesome.Worker.Base;
 using Plugin.App.Interfaces;
-using Plugin.App.Models.Cache;
-using Plugin.App.Models.SailPlay.Orders;
 using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Interfaces;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 
@@ -20,7 +21,20 @@ namespace Plugin.Sdk.Extensions
                 types = ex.Types.Where(type => type != null).ToArray();
             }
 
-            return types.Where(type => type.IsClass && type.IsPublic && !type.IsAbstract);
+            return types.Where(type => type.IsClass && type.IsPublic && !type.IsAbstract && CanLoad(type));
+        }
+
+        /// <summary>False where the runtime can't set the type up, as a WPF type on a machine without WPF.</summary>
+        private static bool CanLoad(Type type)
+        {
+            try
+            {
+                return typeof(object).IsAssignableFrom(type);
+            }
+            catch (Exception ex) when (ex is TypeLoadException || ex is IOException)
+            {
+                return false;
+            }
         }
     }
 }

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Clients.SailPlay.Models.AddCheck;
-using Clients.SailPlay.Services.Abstract;
 using Plugin.App.Interfaces;
-using Plugin.App.Models.SailPlay.Orders;
 using Plugin.Sdk.Extensions;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;

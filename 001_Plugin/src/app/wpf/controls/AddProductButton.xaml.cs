@@ -3,7 +3,6 @@ using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using Plugin.Sdk.Extensions;
-using Plugin.Sdk.Wpf.MarkUpExtensions;
 using Plugin.App.Models.SailPlay;
 using Plugin.App.Workers;
 using ReactiveUI;

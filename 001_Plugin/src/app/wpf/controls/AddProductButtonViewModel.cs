@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Plugin.Sdk.Extensions;
-using Plugin.Sdk.Wpf.MarkUpExtensions;
 using Plugin.App.Models.SailPlay;
 using Plugin.App.Workers;
 using ReactiveUI;

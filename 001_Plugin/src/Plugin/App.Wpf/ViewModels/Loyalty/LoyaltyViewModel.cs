@@ -421,7 +421,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 					{
 						var status = _loyaltyService.CheckPromocode(Promocode);
 
-						if (status == LoyaltySailPlayService.PromocodeStatus.Success)
+						if (status == LoyaltySailPlayService.PromocodeStatus.Ok)
 						{
 							var coupon = _couponService.AddCoupon(_order, Promocode, _operationService);
 

@@ -25,6 +25,7 @@ using Plugin.App.Interfaces;
 using CartPosition = Clients.SailPlay.Models.PurchaseCartPosition;
 using IPromocodeClient = Clients.SailPlay.Interfaces.IPromocodeClient;
 using IPurchaseClient = Clients.SailPlay.Interfaces.IPurchaseClient;
+using ICredentials = Resto.Front.Api.Data.Security.ICredentials;
 
 namespace Plugin.App.Services.SailPlay
 {

@@ -7,6 +7,7 @@ using Plugin.App.Models.Configs;
 using ReactiveUI;
 using Plugin.App.Wpf.ViewModels.Loyalty;
 using Plugin.Sdk.Services;
+using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Wpf.Converters;
 using Plugin.Sdk.Wpf.Converters.Presenters;
 using Splat;

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
+using Splat;
 
 namespace Plugin.App.Wpf.Views.Loyalty
 {

@@ -2,6 +2,7 @@ using Plugin.App.Wpf.ViewModels.Loyalty;
 using Plugin.Sdk.Wpf.Converters;
 using Plugin.Sdk.Wpf.Services;
 using ReactiveUI;
+using Splat;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
