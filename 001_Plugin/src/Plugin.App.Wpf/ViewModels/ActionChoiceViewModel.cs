@@ -82,8 +82,8 @@ namespace Plugin.App.Wpf.ViewModels
 		public IScreen HostScreen { get; }
 		
 		public ReactiveCommand<Unit, IRoutableViewModel> GuestCheckinCommand { get; }
-		public ReactiveCommand<Unit, Unit> GuestRegistrationCommand { get; }
-		public ReactiveCommand<Unit, Unit> IssueGuestCardCommand { get; }
+		public ReactiveCommand<Unit, IRoutableViewModel> GuestRegistrationCommand { get; }
+		public ReactiveCommand<Unit, IRoutableViewModel> IssueGuestCardCommand { get; }
 		public ReactiveCommand<Unit, IRoutableViewModel> AnonymousPromoCodeCommand { get; }
 		public ReactiveCommand<Unit, Unit> ToPayCommand { get; }
 		public ReactiveCommand<Unit, Unit> CloseCommand { get; }
@@ -99,28 +99,26 @@ namespace Plugin.App.Wpf.ViewModels
 					new NamedParameter("screen", (object) HostScreen)));
 		}
 
-		public IObservable<Unit> GuestRegistration()
+		public IObservable<IRoutableViewModel> GuestRegistration()
 		{
-			return Observable.StartAsync (() =>
-				System.Threading.Tasks.Task.Factory.StartNew(() =>
-				{
-					Dispatcher.Invoke(() =>
-					{
-						return;
-					});
-				}), RxApp.MainThreadScheduler);
+			return HostScreen.Router.Navigate.Execute(
+				PluginContext.Container.Resolve<GuestRegistrationViewModel>(
+					new NamedParameter("viewManager", _viewManager),
+					new NamedParameter("operationService", _operationService),
+					new NamedParameter("order", _order),
+					new NamedParameter("onError", (object) _onError),
+					new NamedParameter("screen", (object) HostScreen)));
 		}
 
-		public IObservable<Unit> IssueGuestCard()
+		public IObservable<IRoutableViewModel> IssueGuestCard()
 		{
-			return Observable.StartAsync (() =>
-				System.Threading.Tasks.Task.Factory.StartNew(() =>
-				{
-					Dispatcher.Invoke(() =>
-					{
-						return;
-					});
-				}), RxApp.MainThreadScheduler);
+			return HostScreen.Router.Navigate.Execute(
+				PluginContext.Container.Resolve<IssueGuestCardViewModel>(
+					new NamedParameter("viewManager", _viewManager),
+					new NamedParameter("operationService", _operationService),
+					new NamedParameter("order", _order),
+					new NamedParameter("onError", (object) _onError),
+					new NamedParameter("screen", (object) HostScreen)));
 		}
 
 		public IObservable<IRoutableViewModel> AnonymousPromoCode()

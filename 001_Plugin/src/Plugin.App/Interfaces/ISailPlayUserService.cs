@@ -24,5 +24,11 @@ namespace Plugin.App.Interfaces
         string[] GetRecommendationProductsByPhone(string phone);
 
         string[] GetBonusProductsByPhone(string phone);
+
+        /// <summary>Registers a guest by phone, with a card when one is given; null when SailPlay made no account.</summary>
+        UserData CreateGuest(string phone, string card);
+
+        /// <summary>Gives the guest with this phone a new card; null when it can't be done.</summary>
+        UserData CreateNewCard(string phone, string newCard);
     }
 }
