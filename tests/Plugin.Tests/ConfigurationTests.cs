@@ -4,10 +4,13 @@ using Clients.SailPlay.Models;
 using LazyCache;
 using LazyCache.Providers;
 using Microsoft.Extensions.Caching.Memory;
+using Plugin.App.Interfaces;
 using Plugin.App.Models.Configs;
 using Plugin.App.Services.SailPlay;
 using Plugin.Sdk.Serializers;
+using Plugin.Sdk.Services;
 using Resto.Front.Api;
+using SailPlay.Server;
 using Serilog;
 using Xunit;
 
@@ -39,6 +42,19 @@ namespace Plugin.Tests
             Assert.Equal(("http://127.0.0.1:8090/", "1001", "key", "1234", false),
                 (saved.FirstSailPlayAccount.Server, saved.FirstSailPlayAccount.StoreDepartmentId, saved.FirstSailPlayAccount.StoreDepartmentKey,
                     saved.FirstSailPlayAccount.PinCode, saved.IsBonusesUse));
+        }
+
+        [Fact]
+        public void SavedAccount_IsUsedByTheRunningPlugin_WithoutARestart()
+        {
+            using var stand = new PluginStand(new SailPlayData { Users = { new User { Id = 1, Phone = "79990000001", FirstName = "Анна" } } }, key: "wrong");
+            var users = stand.Resolve<ISailPlayUserService>();
+            Assert.Null(users.GetUserDataByPhone("79990000001"));
+
+            stand.Resolve<BaseConfigurationService<SailPlayPluginConfig>>().Save(
+                new SailPlayPluginConfig { FirstSailPlayAccount = stand.SailPlay.Config(), SecondSailPlayAccount = new SailPlayConfig(), IsBonusesUse = true });
+
+            Assert.Equal("Анна", users.GetUserDataByPhone("79990000001")?.FirstName);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Plugin.Tests
     /// </summary>
     public sealed class PluginStand : IDisposable
     {
-        public PluginStand(SailPlayData data = null)
+        public PluginStand(SailPlayData data = null, string key = "key")
         {
             // The plug-in's CachingService shares LazyCache's static default cache: each stand starts with an empty one.
             CachingService.DefaultCacheProvider = new Lazy<ICacheProvider>(() => new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())));
@@ -38,7 +38,7 @@ namespace Plugin.Tests
             PointsType = Host.AddPaymentType(PointProcessor.PointSystemName, PointProcessor.PointSystemKey);
             DiscountType = Host.AddPaymentType(DiscountProcessor.DiscountSystemName, DiscountProcessor.DiscountSystemKey);
             XmlFileSerializer.Serialize(
-                new SailPlayPluginConfig { FirstSailPlayAccount = SailPlay.Config(), SecondSailPlayAccount = new SailPlayConfig(), IsBonusesUse = true },
+                new SailPlayPluginConfig { FirstSailPlayAccount = SailPlay.Config(key), SecondSailPlayAccount = new SailPlayConfig(), IsBonusesUse = true },
                 Path.Combine(Host.ConfigsDirectory, "sailplay_plugin_config.xml"));
 
             var assembly = typeof(EntryPoint).Assembly;

@@ -20,9 +20,9 @@ namespace Plugin.Tests
 
         private static (UserClient Users, PurchaseClient Purchases) Clients(SailPlayConfig config)
         {
-            var sender = new SenderClient(config);
-            var login = new LoginClient(sender, config);
-            return (new UserClient(sender, login, config), new PurchaseClient(sender, login, config));
+            var sender = new SenderClient(() => config);
+            var login = new LoginClient(sender, () => config);
+            return (new UserClient(sender, login, () => config), new PurchaseClient(sender, login, () => config));
         }
 
         [Fact]
@@ -31,7 +31,7 @@ namespace Plugin.Tests
             using var stand = Stand();
             var config = stand.Config(key: "wrong");
 
-            Assert.Null(new LoginClient(new SenderClient(config), config).GetToken());
+            Assert.Null(new LoginClient(new SenderClient(() => config), () => config).GetToken());
             Assert.Equal(ResponceStatus.Error, Clients(config).Users.GetUserInfo(Anna, 1).Data.Status);
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using Clients.SailPlay.Enums;
@@ -18,9 +19,9 @@ namespace Clients.SailPlay.Base
     {
         private readonly ISenderClient _senderClient;
         private readonly ILoginClient _loginClient;
-        private readonly ISailPlayConfig _config;
+        private readonly Func<ISailPlayConfig> _config;
 
-        protected BaseClient(ISenderClient senderClient, ILoginClient loginClient, ISailPlayConfig config)
+        protected BaseClient(ISenderClient senderClient, ILoginClient loginClient, Func<ISailPlayConfig> config)
         {
             _senderClient = senderClient;
             _loginClient = loginClient;
@@ -30,7 +31,7 @@ namespace Clients.SailPlay.Base
         protected RestResponse<T> Send<T>(string resource, Dictionary<string, object> parameters)
         {
             parameters["token"] = _loginClient.GetToken();
-            parameters["store_department_id"] = _config.StoreDepartmentId;
+            parameters["store_department_id"] = _config().StoreDepartmentId;
             return _senderClient.Send<T>(resource, parameters);
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Clients.SailPlay.Base;
 using Clients.SailPlay.Interfaces;
@@ -9,7 +10,7 @@ namespace Clients.SailPlay.Clients
 {
     public sealed class PromocodeClient : BaseClient, IPromocodeClient
     {
-        public PromocodeClient(ISenderClient senderClient, ILoginClient loginClient, ISailPlayConfig config)
+        public PromocodeClient(ISenderClient senderClient, ILoginClient loginClient, Func<ISailPlayConfig> config)
             : base(senderClient, loginClient, config)
         {
         }

@@ -11,11 +11,13 @@ namespace Clients.SailPlay.Clients
     /// <summary>Sends requests to SailPlay's API v2 on the configured server.</summary>
     public sealed class SenderClient : ISenderClient
     {
-        private readonly RestClient _client;
+        private readonly Func<ISailPlayConfig> _config;
+        private RestClient _client;
+        private string _baseUrl;
 
-        public SenderClient(ISailPlayConfig config)
+        public SenderClient(Func<ISailPlayConfig> config)
         {
-            _client = new RestClient(new RestClientOptions(config.Server.TrimEnd('/') + "/api/v2/"));
+            _config = config;
         }
 
         public RestResponse<T> Send<T>(string resource, Dictionary<string, object> parameters)
@@ -24,7 +26,19 @@ namespace Clients.SailPlay.Clients
             foreach (var parameter in parameters.Where(item => item.Value != null))
                 request.AddParameter(parameter.Key, Format(parameter.Value));
 
-            return _client.Execute<T>(request);
+            return Client().Execute<T>(request);
+        }
+
+        /// <summary>The client of the server that the account names now: a new one when the account has moved to another server.</summary>
+        private RestClient Client()
+        {
+            var baseUrl = _config().Server.TrimEnd('/') + "/api/v2/";
+            lock (this)
+            {
+                if (_baseUrl != baseUrl)
+                    (_client, _baseUrl) = (new RestClient(new RestClientOptions(baseUrl)), baseUrl);
+                return _client;
+            }
         }
 
         /// <summary>A value as SailPlay takes it: text and numbers as they are, a list of texts joined by commas, the rest as JSON.</summary>
