@@ -106,7 +106,6 @@ namespace Plugin.App.Wpf.ViewModels
 					new NamedParameter("viewManager", _viewManager),
 					new NamedParameter("operationService", _operationService),
 					new NamedParameter("order", _order),
-					new NamedParameter("onError", (object) _onError),
 					new NamedParameter("screen", (object) HostScreen)));
 		}
 
@@ -117,7 +116,6 @@ namespace Plugin.App.Wpf.ViewModels
 					new NamedParameter("viewManager", _viewManager),
 					new NamedParameter("operationService", _operationService),
 					new NamedParameter("order", _order),
-					new NamedParameter("onError", (object) _onError),
 					new NamedParameter("screen", (object) HostScreen)));
 		}
 
