@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Plugin.App.Interfaces;
+using Plugin.App.Services.SailPlay;
 using SailPlay.Server;
 using Xunit;
 
@@ -102,6 +103,18 @@ namespace Plugin.Tests
             Assert.Equal(new[] { "Морс" }, Dishes(users.GetRecommendationProductsByPhone(Phone)));
             Assert.Equal(new[] { "Блины" }, Dishes(users.GetBonusProductsByPhone(Phone)));
             Assert.Equal(new[] { "Десерт дня", "Купон на кофе" }, users.GetPersonalActionsByPhone(Phone).Select(item => item.Description));
+        }
+
+        [Fact]
+        public void AnUnknownGuest_HasNoDishesOrPromotions_AndTheCashierIsToldThatNoDataWasSaved()
+        {
+            using var stand = Stand();
+            var users = stand.Resolve<ISailPlayUserService>();
+
+            Assert.Empty(users.GetFavoriteProductsByPhone("79990000009"));
+            Assert.Empty(users.GetPersonalActionsByPhone("79990000009"));
+            Assert.Null(((SailPlayUserService)users).UpdateUserDataByPhone("79990000009", newFirstName: "Ольга"));
+            Assert.Equal(("error", "Не удалось сохранить данные пользователя. Вы можете пропустить этот этап."), Assert.Single(stand.Host.Messages));
         }
 
         [Fact]

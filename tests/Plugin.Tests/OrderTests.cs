@@ -110,6 +110,8 @@ namespace Plugin.Tests
             Assert.Equal(100m, loyalty.GetPointsMax(order));
             loyalty.AddProvisionalPoints(500m, order);
             Assert.Equal(100m, loyalty.GetProvisionalPoints(order));
+            loyalty.AddProvisionalPoints(40m, order);
+            Assert.Equal(40m, loyalty.GetProvisionalPoints(order));
             loyalty.ClearProvisionalPoints(order);
             Assert.Equal(0m, loyalty.GetProvisionalPoints(order));
         }

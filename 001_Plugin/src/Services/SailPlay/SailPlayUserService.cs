@@ -531,6 +531,7 @@ namespace Plugin.App.Services.SailPlay
 
 		internal string[] GetProductListFromUserAttr(UserData user, Func<UserAttributesResult, List<UserAttributesResultValue>> listGenerator)
 		{
+			if (user is null) return Array.Empty<string>();
 			var key = $"UserAttributes by phone {user.Phone} {listGenerator?.Method.Name}";
 			return _appCache.GetOrAdd(key, entry => 
 			{
@@ -582,6 +583,7 @@ namespace Plugin.App.Services.SailPlay
 
 		internal MarketingAction[] HandleMarketingAction(UserData user)
 		{
+			if (user is null) return Array.Empty<MarketingAction>();
 			var key = $"MarketingAction by phone {user.Phone}";
 			return _appCache.GetOrAdd(key, entry => 
 			{
@@ -652,7 +654,7 @@ namespace Plugin.App.Services.SailPlay
 				updateParams.Add(UpdateUserParam.Gender, newGender);
 			}
 
-			var updatedUser = _userClient.UpdateUser(
+			var updatedUser = user is null ? null : _userClient.UpdateUser(
 				new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, user.Phone),
 				updateParams)?.Data;
 

@@ -31,9 +31,6 @@ namespace Plugin.Sdk.Wpf.Extensions
                     
             view.ShowActivated = true;
 
-            var windowStartupLocation = view.WindowStartupLocation;
-            var windowState = view.WindowState;
-            
             var runningProcesses = Process
                 .GetProcessesByName(IikoFrontProcessName).SingleOrDefault();
             
@@ -41,6 +38,8 @@ namespace Plugin.Sdk.Wpf.Extensions
             {
                 if (runningProcesses != null)
                 {
+                    var windowStartupLocation = view.WindowStartupLocation;
+                    var windowState = view.WindowState;
                     var hwnd = runningProcesses.MainWindowHandle;
                     
                     SetParent(new WindowInteropHelper(view).Handle, hwnd);

@@ -265,6 +265,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 						   }
 					   }).ContinueWith(task =>
 					   {
+						   task.GetAwaiter().GetResult();
 						   LoadTagsCommand.Execute().RunAsync();
 					   });
 			   }, RxApp.MainThreadScheduler);

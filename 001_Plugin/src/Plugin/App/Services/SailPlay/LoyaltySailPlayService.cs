@@ -124,8 +124,8 @@ namespace Plugin.App.Services.SailPlay
             {
                 decimal max = GetPointsMax(order);
                 points = points > max ? max : points;
-                _appCache.GetOrAdd($"Provisional points {order.Id} {order.CustomerIds?.FirstOrDefault()}",
-                    () => points);
+                _appCache.Add($"Provisional points {order.Id} {order.CustomerIds?.FirstOrDefault()}",
+                    points);
             }
         }
 
@@ -150,7 +150,7 @@ namespace Plugin.App.Services.SailPlay
             order = _operationService.TryGetOrderById(order.Id);
             if (order is null) return null;
 
-            string cacheId = string.Format("{0} {1}", nameof(GetCalc), order.Revision);
+            string cacheId = string.Format("{0} {1} {2}", nameof(GetCalc), order.Id, order.Revision);
             return _appCache.GetOrAdd(cacheId, entry =>
             {
                 var queryParams =
