@@ -68,10 +68,10 @@ namespace Plugin.Sdk.Wpf.Controls
             this.InitializeComponent();
             this.ViewModel = new TouchInputWithDescriptionViewModel(this);
 
-            this.WhenActivated(bv =>
+            this.WhenActivated(disposable =>
             {
                 this.OneWayBind(this.ViewModel, x => x.Description, x => x.DescriptionTextBlock.Text)
-                    .DisposeWith(bv);
+                    .DisposeWith(disposable);
 
                 this.OneWayBind(this.ViewModel, x => x.Text, x => x.ButtonElement.ContentStringFormat, x =>
                 {
@@ -84,44 +84,34 @@ namespace Plugin.Sdk.Wpf.Controls
                     }
 
                     return x;
-                }).DisposeWith(bv);
+                }).DisposeWith(disposable);
 
                 this.Bind(this.ViewModel, x => x.Text, x => x.Text)
-                    .DisposeWith(bv);
+                    .DisposeWith(disposable);
 
                 this.OneWayBind(this.ViewModel, x => x.CountText, x => x.SizeTextBlock.Text)
-                    .DisposeWith(bv);
+                    .DisposeWith(disposable);
 
                 this.OneWayBind(this.ViewModel, x => x.CountText, x => x.SizeTextBlock.Visibility,
                         x => string.IsNullOrEmpty(x) ? Visibility.Collapsed : Visibility.Visible)
-                    .DisposeWith(bv);
+                    .DisposeWith(disposable);
 
                 this.OneWayBind(this.ViewModel, x => x.IsCleanable, x => x.ClearButton.Visibility,
                         x => x ? Visibility.Visible : Visibility.Collapsed)
-                    .DisposeWith(bv);
+                    .DisposeWith(disposable);
 
                 this.BindCommand(this.ViewModel, x => x.ClearTextCommand, x => x.ClearButton)
-                    .DisposeWith(bv);
+                    .DisposeWith(disposable);
 
                 this.BindCommand(this.ViewModel, x => x.EditCommand, x => x.ButtonElement)
-                    .DisposeWith(bv);
+                    .DisposeWith(disposable);
 
                 this.WhenAnyObservable(x => x.ViewModel.EditCommand.IsExecuting)
                     .BindTo(this, x => x.TopParentVisibility, new TrueToHiddenConverter())
-                    .DisposeWith(bv);
+                    .DisposeWith(disposable);
             });
 
-            IReadonlyDependencyResolver resolver = Locator.Current;
-            if (resolver == null)
-            {
-                return;
-            }
-
-            BaseResourceService resourceService = resolver.GetService<BaseResourceService>();
-            if (resourceService != null)
-            {
-                resourceService.SetTheme(this.Resources);
-            }
+            Locator.Current?.GetService<BaseResourceService>()?.SetTheme(this.Resources);
         }
 
         public TouchInputWithDescriptionViewModel ViewModel

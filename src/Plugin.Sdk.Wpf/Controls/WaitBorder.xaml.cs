@@ -15,17 +15,7 @@ namespace Plugin.Sdk.Wpf.Controls
         {
             this.InitializeComponent();
 
-            IReadonlyDependencyResolver resolver = Locator.Current;
-            if (resolver == null)
-            {
-                return;
-            }
-
-            BaseResourceService resourceService = resolver.GetService<BaseResourceService>();
-            if (resourceService != null)
-            {
-                resourceService.SetTheme(this.Resources);
-            }
+            Locator.Current?.GetService<BaseResourceService>()?.SetTheme(this.Resources);
         }
     }
 }
