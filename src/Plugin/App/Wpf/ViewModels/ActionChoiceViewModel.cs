@@ -47,32 +47,31 @@ namespace Plugin.App.Wpf.ViewModels
 			ToPayCommand = ReactiveCommand.CreateFromObservable(ToPay);
 			CloseCommand = ReactiveCommand.CreateFromObservable(Close);
 			
-			CompositeDisposable compositeDisposable = new CompositeDisposable();
-			compositeDisposable.Add(GuestCheckinCommand.ThrownExceptions.Subscribe(ex =>
+			_disposables = new CompositeDisposable();
+			_disposables.Add(GuestCheckinCommand.ThrownExceptions.Subscribe(ex =>
 			{
 				_logger.Error(ex, ex.Message);
 			}));
-			compositeDisposable.Add(GuestRegistrationCommand.ThrownExceptions.Subscribe(ex =>
+			_disposables.Add(GuestRegistrationCommand.ThrownExceptions.Subscribe(ex =>
 			{
 				_logger.Error(ex, ex.Message);
 			}));
-			compositeDisposable.Add(IssueGuestCardCommand.ThrownExceptions.Subscribe(ex =>
+			_disposables.Add(IssueGuestCardCommand.ThrownExceptions.Subscribe(ex =>
 			{
 				_logger.Error(ex, ex.Message);
 			}));
-			compositeDisposable.Add(AnonymousPromoCodeCommand.ThrownExceptions.Subscribe(ex =>
+			_disposables.Add(AnonymousPromoCodeCommand.ThrownExceptions.Subscribe(ex =>
 			{
 				_logger.Error(ex, ex.Message);
 			}));
-			compositeDisposable.Add(ToPayCommand.ThrownExceptions.Subscribe(ex =>
+			_disposables.Add(ToPayCommand.ThrownExceptions.Subscribe(ex =>
 			{
 				_logger.Error(ex, ex.Message);
 			}));
-			compositeDisposable.Add(CloseCommand.ThrownExceptions.Subscribe(ex =>
+			_disposables.Add(CloseCommand.ThrownExceptions.Subscribe(ex =>
 			{
 				_logger.Error(ex, ex.Message);
 			}));
-			_disposables = compositeDisposable;
 		}
 
 		public System.Windows.Threading.Dispatcher Dispatcher => (HostScreen as AppRouterScreen).View.Dispatcher;
@@ -95,8 +94,8 @@ namespace Plugin.App.Wpf.ViewModels
 					new NamedParameter("viewManager", _viewManager),
 					new NamedParameter("operationService", _operationService),
 					new NamedParameter("order", _order),
-					new NamedParameter("onError", (object) _onError),
-					new NamedParameter("screen", (object) HostScreen)));
+					new NamedParameter("onError", _onError),
+					new NamedParameter("screen", HostScreen)));
 		}
 
 		public IObservable<IRoutableViewModel> GuestRegistration()
@@ -106,7 +105,7 @@ namespace Plugin.App.Wpf.ViewModels
 					new NamedParameter("viewManager", _viewManager),
 					new NamedParameter("operationService", _operationService),
 					new NamedParameter("order", _order),
-					new NamedParameter("screen", (object) HostScreen)));
+					new NamedParameter("screen", HostScreen)));
 		}
 
 		public IObservable<IRoutableViewModel> IssueGuestCard()
@@ -116,7 +115,7 @@ namespace Plugin.App.Wpf.ViewModels
 					new NamedParameter("viewManager", _viewManager),
 					new NamedParameter("operationService", _operationService),
 					new NamedParameter("order", _order),
-					new NamedParameter("screen", (object) HostScreen)));
+					new NamedParameter("screen", HostScreen)));
 		}
 
 		public IObservable<IRoutableViewModel> AnonymousPromoCode()
@@ -126,7 +125,7 @@ namespace Plugin.App.Wpf.ViewModels
 					new NamedParameter("viewManager", _viewManager),
 					new NamedParameter("operationService", _operationService),
 					new NamedParameter("order", _order),
-					new NamedParameter("screen", (object) HostScreen)));
+					new NamedParameter("screen", HostScreen)));
 		}
 
 

@@ -110,22 +110,20 @@ namespace Plugin.App.Wpf.ViewModels
             BackCommand = ReactiveCommand.CreateFromObservable(Back, CanBackObservable);
             ApplyPromocodeCommand = ReactiveCommand.CreateFromObservable(ApplyPromocode, CanApplyPromocodeObservable);
 
-            var disposables = new System.Reactive.Disposables.CompositeDisposable();
+            _disposables = new System.Reactive.Disposables.CompositeDisposable();
 
-            disposables.Add(this.WhenAnyValue(vm => vm.InfoMessage)
+            _disposables.Add(this.WhenAnyValue(vm => vm.InfoMessage)
                 .Where(item => !string.IsNullOrWhiteSpace(item))
                 .Subscribe(value => ErrorMessage = string.Empty));
 
-            disposables.Add(this.WhenAnyValue(vm => vm.ErrorMessage)
+            _disposables.Add(this.WhenAnyValue(vm => vm.ErrorMessage)
                 .Where(item => !string.IsNullOrWhiteSpace(item))
                 .Subscribe(value => InfoMessage = string.Empty));
 
-            disposables.Add(LoadCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            disposables.Add(ContinueCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            disposables.Add(BackCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            disposables.Add(ApplyPromocodeCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-
-            _disposables = disposables;
+            _disposables.Add(LoadCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(ContinueCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(BackCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(ApplyPromocodeCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
         }
 
         #endregion constructor

@@ -213,7 +213,7 @@ namespace Plugin.App.Wpf.ViewModels
         {
             try
             {
-                var userData = (Clients.SailPlay.Models.UserData)null;
+                Clients.SailPlay.Models.UserData userData = null;
 
                 if (!string.IsNullOrWhiteSpace(Phone))
                 {

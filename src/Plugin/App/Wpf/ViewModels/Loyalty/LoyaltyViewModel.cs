@@ -91,7 +91,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 
 			_tags = LoadTagsCommand.ToProperty(this, x => x.Tags, scheduler: RxApp.MainThreadScheduler);
 
-			var subscription = new CompositeDisposable
+			_disposables = new CompositeDisposable
 			{
 				this.WhenAnyValue(vm => vm.InfoMessage)
 					.Where(item => !string.IsNullOrWhiteSpace(item))
@@ -165,8 +165,6 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 					.Where(item => item.Entity.Id == _order.Id)
 					.Subscribe(OnOrderChanged)
 			};
-
-			_disposables = subscription;
 		}
 
 		[Reactive]
@@ -246,7 +244,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 								   FirstName = user.FirstName;
 								   MiddleName = user.MiddleName;
 								   Phone = "+" + user.Phone.Replace("+", "");
-								   PointsBalance = (decimal)user.Points.Total;
+								   PointsBalance = user.Points.Total;
 								   MaxPoints = pointsMax;
 								   Points = points > decimal.Zero ? points : pointsMax;
 								   AppliedPoints = points;

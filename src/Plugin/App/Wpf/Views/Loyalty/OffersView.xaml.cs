@@ -22,11 +22,11 @@ namespace Plugin.App.Wpf.Views.Loyalty
         public OffersView()
         {
             InitializeComponent();
-            this.WhenActivated(Disponsable);
+            this.WhenActivated(OnActivated);
             Splat.Locator.Current?.GetService<BaseResourceService>()?.SetTheme(this.Resources);
         }
 
-        private void Disponsable(CompositeDisposable disposable)
+        private void OnActivated(CompositeDisposable disposable)
         {
             this.OneWayBind(ViewModel, x => x.DishesForPoints, x => x.DishesForPointsItemsControl.ItemsSource)
                 .DisposeWith(disposable);

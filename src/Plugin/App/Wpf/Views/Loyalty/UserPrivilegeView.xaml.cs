@@ -23,11 +23,11 @@ namespace Plugin.App.Wpf.Views.Loyalty
         public UserPrivilegeView()
         {
             InitializeComponent();
-            this.WhenActivated(Disponsable);
+            this.WhenActivated(OnActivated);
             Splat.Locator.Current?.GetService<BaseResourceService>()?.SetTheme(this.Resources);
         }
 
-        private void Disponsable(CompositeDisposable disposable)
+        private void OnActivated(CompositeDisposable disposable)
         {
             this.OneWayBind(ViewModel, x => x.PrivilegeItems, x => x.HistoryItemsControl.ItemsSource).DisposeWith(disposable);
             this.OneWayBind(ViewModel, x => x.PrivilegeItems, x => x.EmtyBorder.Visibility,
