@@ -43,7 +43,7 @@ namespace Plugin.App.Services.SailPlay
         private readonly ICredentials _credentials;
         private readonly IPromocodeClient _promocodeClient;
         private readonly IOrderPaymentService _paymentService;
-        private readonly IOrderUserService _orderService;
+        private readonly IOrderUserService _orderUserService;
         private readonly IOperationService _operationService;
         private readonly IPurchaseClient _purchaseClient;
 
@@ -53,7 +53,7 @@ namespace Plugin.App.Services.SailPlay
             ICredentials credentials,
             IPromocodeClient promocodeClient,
             IOrderPaymentService paymentService,
-            IOrderUserService orderService,
+            IOrderUserService orderUserService,
             IOperationService operationService,
             IPurchaseClient purchaseClient)
         {
@@ -62,7 +62,7 @@ namespace Plugin.App.Services.SailPlay
             _credentials       = credentials;
             _promocodeClient   = promocodeClient;
             _paymentService    = paymentService;
-            _orderService      = orderService;
+            _orderUserService  = orderUserService;
             _operationService  = operationService;
             _purchaseClient    = purchaseClient;
         }
@@ -82,8 +82,8 @@ namespace Plugin.App.Services.SailPlay
 
             if (_paymentService.GetDiscountCount(order) > decimal.Zero)
             {
-                IPaymentType pointsType = _paymentService.GetDiscountPaymentType();
-                IPaymentItem discountPayment = order.Payments.First(item => item.Type.Id == pointsType.Id);
+                IPaymentType discountType = _paymentService.GetDiscountPaymentType();
+                IPaymentItem discountPayment = order.Payments.First(item => item.Type.Id == discountType.Id);
                 operationService.DeletePaymentItem(discountPayment, order, _credentials);
             }
 
@@ -160,8 +160,8 @@ namespace Plugin.App.Services.SailPlay
                         { CalcParam.Test, 1 },
                         { CalcParam.Promocodes, GetPromocodes(order) }
                     };
-                string phone = _orderService.GetUserPhone(order);
-                string card = _orderService.GetUserCard(order);
+                string phone = _orderUserService.GetUserPhone(order);
+                string card = _orderUserService.GetUserCard(order);
                 if (!string.IsNullOrWhiteSpace(phone))
                     queryParams.Add(CalcParam.Phone, phone);
                 else if (!string.IsNullOrWhiteSpace(card))
@@ -200,7 +200,7 @@ namespace Plugin.App.Services.SailPlay
             CalcData? calcData = GetCalc(order);
             if (calcData is null) return decimal.Zero;
             if (calcData.Cart is null) return decimal.Zero;
-            return (decimal)calcData.Cart.TotalDiscountPointsMaxForUser;
+            return calcData.Cart.TotalDiscountPointsMaxForUser;
         }
 
         public PromocodeStatus CheckPromocode(string promocode, string? phone = null)
@@ -244,8 +244,8 @@ namespace Plugin.App.Services.SailPlay
             };
 
             KeyValuePair<UserIdParam, object> userId;
-            string phone = _orderService.GetUserPhone(order);
-            string card = _orderService.GetUserCard(order);
+            string phone = _orderUserService.GetUserPhone(order);
+            string card = _orderUserService.GetUserCard(order);
 
             if (!string.IsNullOrWhiteSpace(phone))
                 userId = new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, phone);
@@ -278,7 +278,7 @@ namespace Plugin.App.Services.SailPlay
                         discount,
                         new ExternalPaymentItemAdditionalData { CustomData = Guid.NewGuid().ToString() },
                         paymentType,
-                        (IOrderStub)order);
+                        order);
 
                     _logger.Information("A discount was added to the order in the amount of: {Discount}",
                         discount);
@@ -301,7 +301,7 @@ namespace Plugin.App.Services.SailPlay
                         points,
                         new ExternalPaymentItemAdditionalData { CustomData = Guid.NewGuid().ToString() },
                         paymentType,
-                        (IOrderStub)order);
+                        order);
 
                     _logger.Information("A bonus type has been added to the order in the amount of: {Points}",
                         points);

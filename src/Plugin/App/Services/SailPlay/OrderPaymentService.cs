@@ -6,6 +6,7 @@ using System.Linq;
 using Clients.SailPlay.Params;
 using Clients.SailPlay.ResponceContent;
 using Plugin.App.Interfaces;
+using Plugin.App.Processors;
 
 namespace Plugin.App.Services.SailPlay
 {
@@ -21,7 +22,7 @@ namespace Plugin.App.Services.SailPlay
         public IPaymentType? GetDiscountPaymentType()
         {
             return _operationService.GetPaymentTypes()
-                .FirstOrDefault(item => _operationService.GetPaymentSystemKey(item) == "sp_discount");
+                .FirstOrDefault(item => _operationService.GetPaymentSystemKey(item) == DiscountProcessor.DiscountSystemKey);
         }
         public IPaymentType? GetPointPaymentType()
         {
@@ -29,7 +30,7 @@ namespace Plugin.App.Services.SailPlay
                 .FirstOrDefault(i => i.Name.Equals("SailPlay", StringComparison.OrdinalIgnoreCase));
             if (paymentType is null)
                 paymentType = _operationService.GetPaymentTypes()
-                    .SingleOrDefault(item => _operationService.GetPaymentSystemKey(item) == "sp_points");
+                    .SingleOrDefault(item => _operationService.GetPaymentSystemKey(item) == PointProcessor.PointSystemKey);
             return paymentType;
         }
         public decimal GetPointsCount(IOrder order)
