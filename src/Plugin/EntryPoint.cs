@@ -121,9 +121,9 @@ namespace Plugin
     {
         public static IContainer Container { get; private set; }
 
-        public static void SetContainer(IContainer сontainer)
+        public static void SetContainer(IContainer container)
         {
-            Container = сontainer;
+            Container = container;
         }
     }
 

@@ -31,16 +31,16 @@ namespace Plugin.Sdk.Wpf.Extensions
                     
             view.ShowActivated = true;
 
-            var runningProcesses = Process
+            var iikoFrontProcess = Process
                 .GetProcessesByName(IikoFrontProcessName).SingleOrDefault();
             
             void SetParentWindow(object sender, RoutedEventArgs e)
             {
-                if (runningProcesses != null)
+                if (iikoFrontProcess != null)
                 {
                     var windowStartupLocation = view.WindowStartupLocation;
                     var windowState = view.WindowState;
-                    var hwnd = runningProcesses.MainWindowHandle;
+                    var hwnd = iikoFrontProcess.MainWindowHandle;
                     
                     SetParent(new WindowInteropHelper(view).Handle, hwnd);
                     view.WindowState = windowState;
