@@ -75,7 +75,7 @@ namespace Plugin.App.Wpf.Views
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             PromocodeInput.ViewManager = ViewModel.ViewManager;
-            ViewModel.LoadCommand.Execute().RunAsync(default(CancellationToken));
+            ViewModel.LoadCommand.Execute().RunAsync(CancellationToken.None);
         }
 
         public static readonly DependencyProperty ViewModelProperty =

@@ -20,45 +20,44 @@ namespace Plugin.App.Wpf.Views
     {
       InitializeComponent();
       
-      this.WhenActivated(dh =>
+      this.WhenActivated(disposable =>
       {
         this.Bind(ViewModel, x => x.Server, x => x.ServerInput.Text)
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
         
         this.Bind(ViewModel, x => x.PinCode, x => x.PincodeInput.Text)
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
         
         this.Bind(ViewModel, x => x.StoreDepartmentId, x => x.StoreDepartmentIdInput.Text)
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
         
         this.Bind(ViewModel, x => x.StoreDepartmentKey, x => x.StoreDepartmentKeyInput.Text)
-          .DisposeWith(dh); 
+          .DisposeWith(disposable); 
         
         this.Bind(ViewModel, x => x.IsBonusesUse, x => x.IsBonusesUseCheckBox.IsChecked)
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
         
         this.Bind(ViewModel, x => x.PrintAdditionalInformation, x => x.PrintAdditionalInformationCheckBox.IsChecked)
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
         
         this.Bind(ViewModel, x => x.DarkMode, x => x.DarkRadio.IsChecked, x => x, x => x ?? true)
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
         
         this.Bind(ViewModel, x => x.DarkMode, x => x.LightRadio.IsChecked, x => !x, x => !(x ?? true))
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
 
         this.BindCommand(ViewModel, x => x.SaveConfigCommand, x => x.ContinueButton)
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
         
         this.WhenAnyObservable(x => x.ViewModel.SaveConfigCommand.IsExecuting)
           .BindTo(this, x => x.Visibility, null, new TrueToHiddenConverter())
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
         
         this.BindCommand(ViewModel, x => x.CloseCommand, x => x.CloseButton)
-          .DisposeWith(dh);
+          .DisposeWith(disposable);
       });
 
-      var resourceService = Locator.Current?.GetService<BaseResourceService>();
-      resourceService?.SetTheme(Resources);
+      Locator.Current?.GetService<BaseResourceService>()?.SetTheme(Resources);
     }
 
     public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(

@@ -30,71 +30,70 @@ namespace Plugin.App.Wpf.Views.Loyalty
 
             _configurationService = configurationService;
 
-            this.WhenActivated(ds =>
+            this.WhenActivated(disposable =>
             {
                 this.OneWayBind(ViewModel, x => x.Router, x => x.RoutedInfoViewHost.Router)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
 
                 this.OneWayBind(ViewModel, x => x.FirstName, x => x.FirstNameTextBlock.Text)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.OneWayBind(ViewModel, x => x.MiddleName, x => x.MiddleNameTextBlock.Text)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.OneWayBind(ViewModel, x => x.Phone, x => x.PhoneTextBlock.Text, new PhonePresenter().Convert)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.OneWayBind(ViewModel, x => x.PointsBalance, x => x.PointsBalanceTextBlock.Text)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
 
                 this.Bind(ViewModel, x => x.Points, x => x.PointsInput.Text)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.Bind(ViewModel, x => x.Promocode, x => x.PromocodeInput.Text)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
 
                 this.Bind(ViewModel, x => x.IsShowOffers, x => x.OffersRadio.IsChecked)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.BindCommand(ViewModel, x => x.ShowOffersCommand, x => x.OffersRadio, nameof(OffersRadio.Checked))
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.Bind(ViewModel, x => x.IsShowOrdersHistory, x => x.OrdersHistoryRadio.IsChecked)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.BindCommand(ViewModel, x => x.ShowOrdersHistoryCommand, x => x.OrdersHistoryRadio, nameof(OrdersHistoryRadio.Checked))
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.Bind(ViewModel, x => x.IsShowPointsHistory, x => x.PointsHistoryRadio.IsChecked)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.BindCommand(ViewModel, x => x.ShowPointsHistoryCommand, x => x.PointsHistoryRadio, nameof(PointsHistoryRadio.Checked))
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.Bind(ViewModel, x => x.IsShowPrivilege, x => x.PrivilegeRadio.IsChecked)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.BindCommand(ViewModel, x => x.ShowPrivilegeCommand, x => x.PrivilegeRadio, nameof(PrivilegeRadio.Checked))
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
 
                 this.BindCommand(ViewModel, x => x.BackCommand, x => x.BackButton)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.BindCommand(ViewModel, x => x.CloseCommand, x => x.ContinueButton)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.BindCommand(ViewModel, x => x.ApplyPointsCommand, x => x.ApplyPointsButton)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.BindCommand(ViewModel, x => x.ApplyPromocodeCommand, x => x.ApplyPromocodeButton)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
 
                 this.OneWayBind(ViewModel, x => x.Tags, x => x.TagsTextBlock.Text, x => x != null && x.Any() ? string.Join("\n", x) : "Нет тегов.")
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
 
                 this.OneWayBind(ViewModel, x => x.InfoMessage, x => x.InfoTextBlock.Text)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.OneWayBind(ViewModel, x => x.InfoMessage, x => x.InfoBorder.Visibility, x => string.IsNullOrWhiteSpace(x) ? Visibility.Collapsed : Visibility.Visible)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
 
                 this.OneWayBind(ViewModel, x => x.ErrorMessage, x => x.ErrorTextBlock.Text)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
                 this.OneWayBind(ViewModel, x => x.ErrorMessage, x => x.ErrorBorder.Visibility, x => string.IsNullOrWhiteSpace(x) ? Visibility.Collapsed : Visibility.Visible)
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
 
                 this.WhenAnyObservable(x => x.ViewModel.LoadCommand.IsExecuting)
                     .BindTo(this, x => x.Visibility, vmToViewConverterOverride: new TrueToHiddenConverter())
-                    .DisposeWith(ds);
+                    .DisposeWith(disposable);
             });
 
-            var resourceService = Locator.Current?.GetService<Plugin.Sdk.Wpf.Services.BaseResourceService>();
-            resourceService?.SetTheme(Resources);
+            Locator.Current?.GetService<Plugin.Sdk.Wpf.Services.BaseResourceService>()?.SetTheme(Resources);
         }
 
         /// <inheritdoc />
