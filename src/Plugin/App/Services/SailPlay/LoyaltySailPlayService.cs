@@ -7,7 +7,6 @@ using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Editors;
-using Resto.Front.Api.Editors.Stubs;
 using Resto.Front.Api.Extensions;
 using Serilog;
 using System;
