@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
+using LazyCache;
 using Plugin.App.Interfaces;
 using Plugin.App.Services.SailPlay;
+using Plugin.App.Wpf.ViewModels.Loyalty;
+using Resto.Front.Api.Data.Security;
+using Serilog;
 using SailPlay.Server;
 using Xunit;
 
@@ -44,6 +49,7 @@ namespace Plugin.Tests
                 new MarketingAction { Name = "Десерт дня", Status = 2, Attributes = { ["Personal"] = "1" } },
                 new MarketingAction { Name = "Купон на кофе", Status = 2, Attributes = { ["type"] = "coupon" } },
                 new MarketingAction { Name = "Закончилась", Status = 1, Attributes = { ["Personal"] = "1" } },
+                new MarketingAction { Name = "Не личная", Status = 2, Attributes = { ["Personal"] = "0", ["limit"] = "1" } },
                 new MarketingAction { Name = "Для всех", Status = 2, Attributes = { ["type"] = "discount" } }
             }
         });
@@ -103,6 +109,28 @@ namespace Plugin.Tests
             Assert.Equal(new[] { "Морс" }, Dishes(users.GetRecommendationProductsByPhone(Phone)));
             Assert.Equal(new[] { "Блины" }, Dishes(users.GetBonusProductsByPhone(Phone)));
             Assert.Equal(new[] { "Десерт дня", "Купон на кофе" }, users.GetPersonalActionsByPhone(Phone).Select(item => item.Description));
+        }
+
+        [Fact]
+        public void OffersScreen_ShowsTheDishesThatSailPlayGaveTheGuestAfterALookThatFoundNone()
+        {
+            using var stand = Stand();
+            foreach (var (sku, name) in new[] { ("101", "Борщ"), ("102", "Пельмени"), ("103", "Морс"), ("104", "Блины") })
+                stand.Host.AddProduct(sku, name, 100m);
+            var attributes = stand.SailPlay.Data.Users[0].Attributes;
+            stand.SailPlay.Data.Users[0].Attributes = new Dictionary<string, string>();
+            var order = stand.Host.CreateOrder();
+            stand.Resolve<IOrderUserService>().AddUser(order, stand.Resolve<ISailPlayUserService>().GetUserDataByPhone(Phone), stand.Host);
+            var offers = new OffersViewModel(
+                stand.Resolve<ILogger>(), stand.Resolve<IAppCache>(), stand.Resolve<ICredentials>(), stand.Resolve<IProductService>(),
+                stand.Resolve<IOrderUserService>(), stand.Resolve<ISailPlayUserService>(), stand.Host, order, null);
+            IEnumerable<string>[] Look() => new[] { offers.LoadFavoriteDishes(), offers.LoadRecommendedDishes(), offers.LoadDishesForPoints() }
+                .Select(dishes => dishes.Wait().Select(item => item.Name).Where(name => name != null)).ToArray();
+
+            Assert.All(Look(), Assert.Empty);
+            stand.SailPlay.Data.Users[0].Attributes = attributes;
+
+            Assert.Equal(new[] { new[] { "Борщ", "Пельмени" }, new[] { "Морс" }, new[] { "Блины" } }, Look());
         }
 
         [Fact]

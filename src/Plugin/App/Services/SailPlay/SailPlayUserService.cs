@@ -607,10 +607,10 @@ namespace Plugin.App.Services.SailPlay
 					.Where(item => item is not null)
 					.Where(item => item.Status == 2)
 					.Where(item => !string.IsNullOrWhiteSpace(item.Name))
-					.Where(item => item.Attributes.Any(attribute => attribute.Key.Equals("type", StringComparison.OrdinalIgnoreCase))
-						&& item.Attributes.Any(attribute => attribute.Value.Equals("coupon", StringComparison.OrdinalIgnoreCase)) ||
-						item.Attributes.Any(attribute => attribute.Key.Equals("Personal", StringComparison.OrdinalIgnoreCase))
-						&& item.Attributes.Any(attribute => attribute.Value.Equals("1", StringComparison.OrdinalIgnoreCase)))
+					.Where(item => item.Attributes.Any(attribute => attribute.Key.Equals("type", StringComparison.OrdinalIgnoreCase)
+						&& attribute.Value.Equals("coupon", StringComparison.OrdinalIgnoreCase)) ||
+						item.Attributes.Any(attribute => attribute.Key.Equals("Personal", StringComparison.OrdinalIgnoreCase)
+						&& attribute.Value.Equals("1", StringComparison.OrdinalIgnoreCase)))
 					.Select(item => new MarketingAction
 					{
 						Description = item?.Name ?? "Нет описания."

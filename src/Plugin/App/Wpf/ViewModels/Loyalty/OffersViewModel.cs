@@ -162,7 +162,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 
                     var products = GetProducts(skus);
 
-                    if (!products.Any(item => item.Name != null))
+                    if (products.Any(item => item.Name != null))
                     {
                         entry.AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(120);
                     }
@@ -191,7 +191,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 
                         var products = GetProducts(skus);
 
-                        if (!products.Any(item => item.Name != null))
+                        if (products.Any(item => item.Name != null))
                         {
                             entry.AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(120);
                         }
@@ -220,7 +220,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 
                         var products = GetProducts(skus);
 
-                        if (!products.Any(item => item.Name != null))
+                        if (products.Any(item => item.Name != null))
                         {
                             entry.AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(120);
                         }
