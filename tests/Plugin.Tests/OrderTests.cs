@@ -1,7 +1,9 @@
 using System.Linq;
+using System.Reactive.Subjects;
 using Plugin.App.Extensions.SailPlay;
 using Plugin.App.Interfaces;
 using Plugin.App.Workers;
+using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Security;
@@ -43,6 +45,7 @@ namespace Plugin.Tests
             var order = stand.Host.CreateOrder((stand.Host.AddProduct("101", "Борщ", 250m), 1m));
             var byHand = stand.Host.CreateEditSession();
             byHand.AddPaymentItem(10m, null, stand.PointsType, order);
+            stand.Resolve<IProductService>();
 
             Assert.Single(stand.Host.PrintCheque(order));
             Assert.Throws<PaymentActionFailedException>(() => stand.Host.SubmitChanges(stand.Resolve<ICredentials>(), byHand));
@@ -52,6 +55,7 @@ namespace Plugin.Tests
             stand.Dispose();
 
             Assert.Empty(stand.Host.PrintCheque(order));
+            Assert.False(((Subject<IProduct>)stand.Host.ProductChanged).HasObservers);
             stand.Host.SubmitChanges(credentials, byHand);
             Assert.Single(stand.Host.GetOrderById(order.Id).Payments);
         }

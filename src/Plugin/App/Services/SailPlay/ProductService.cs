@@ -17,11 +17,12 @@ using Resto.Front.Api.Data.Common;
 
 namespace Plugin.App.Services.SailPlay
 {
-    public sealed class ProductService : IProductService
+    public sealed class ProductService : IProductService, IDisposable
     {
         private readonly IAppCache _appCache;
         private readonly IOperationService _operationService;
         private readonly ILogger _logger;
+        private readonly IDisposable _subscription;
 
         public ProductService(
             IAppCache appCache,
@@ -33,7 +34,7 @@ namespace Plugin.App.Services.SailPlay
             _operationService = operationService;
             _logger = logger;
 
-            notificationService.ProductChanged
+            _subscription = notificationService.ProductChanged
                 .Subscribe(OnProductChanged);
         }
 
@@ -94,5 +95,7 @@ namespace Plugin.App.Services.SailPlay
                 _logger.Error(ex, ex.Message);
             }
         }
+
+        public void Dispose() => _subscription.Dispose();
     }
 }
