@@ -115,6 +115,7 @@ namespace Plugin.App.Wpf.ViewModels
             catch (Exception e)
             {
                 _logger.Error(e, e.Message);
+                _operationService.AddErrorMessage(e.Message);
             }
             finally { ViewManager.ChangeProgressBarMessage("Подождите пожалуйста."); }
         }
