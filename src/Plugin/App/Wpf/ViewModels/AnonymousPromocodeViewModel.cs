@@ -133,7 +133,7 @@ namespace Plugin.App.Wpf.ViewModels
         /// <summary>
         /// Url path segment.
         /// </summary>
-        public string UrlPathSegment => "ActionChoiceView";
+        public string UrlPathSegment => "AnonymousPromocodeView";
 
         /// <summary>
         /// Host screen.

@@ -200,7 +200,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 		public partial bool IsShowPrivilege { get; set; }
 
 		public System.Windows.Threading.Dispatcher Dispatcher => ((AppRouterScreen)HostScreen).View.Dispatcher;
-		public string UrlPathSegment => "ActionChoiceView";
+		public string UrlPathSegment => "LoyaltyView";
 		public IScreen HostScreen { get; }
 		public IViewManager ViewManager { get; }
 

@@ -58,7 +58,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
 
         public Dispatcher Dispatcher => (HostScreen as AppRouterScreen).View.Dispatcher;
 
-        public string UrlPathSegment => "OrdersHistoryView";
+        public string UrlPathSegment => "OffersView";
 
         public IScreen HostScreen { get; }
 

@@ -56,7 +56,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
         public Dispatcher Dispatcher => (HostScreen as AppRouterScreen)
             .View.Dispatcher;
 
-        public string UrlPathSegment => "OrdersHistoryView";
+        public string UrlPathSegment => "UserPrivilegeView";
         public IScreen HostScreen { get; }
 
         public IEnumerable<UserPrivilegeItem> PrivilegeItems => _privilegeItems.Value;
